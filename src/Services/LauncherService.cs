@@ -61,7 +61,7 @@ namespace WorkspaceManager.Services
                 return quoted;
 
             if (argumentTemplate.Contains("{path}", StringComparison.OrdinalIgnoreCase))
-                return argumentTemplate.Replace("{path}", folderPath, StringComparison.OrdinalIgnoreCase);
+                return System.Text.RegularExpressions.Regex.Replace(argumentTemplate, System.Text.RegularExpressions.Regex.Escape("{path}"), _ => folderPath, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
             // Fallback: Pfad ans Ende anhängen
             return $"{argumentTemplate} {quoted}".Trim();
