@@ -180,7 +180,6 @@ namespace WorkspaceManager.Forms
             _okButton = new Button
             {
                 Text = Loc.T("Common_OK"),
-                DialogResult = DialogResult.OK,
                 Size = new Size(100, 35),
                 Margin = new Padding(5)
             };
