@@ -15,7 +15,7 @@ public class MainFormTests
         Field<TextBox>(dialog, "_projectNameTextBox").Text = name;
         Field<TextBox>(dialog, "_networkVaultTextBox").Text = network;
         Field<TextBox>(dialog, "_localVaultTextBox").Text = local;
-        Click(dialog, "_okButton");
+        Press(dialog, "_okButton");
     }
 
     private static string[] VaultNames(MainForm form) =>
@@ -30,16 +30,16 @@ public class MainFormTests
             var form = provider.GetRequiredService<MainForm>();
             form.Show();
 
-            var texts = WithDialogs(() => Click(form, "_newButton"),
+            var texts = Click(form, "_newButton",
                 dialog => FillProjectDialog(dialog, "", "/share", "/local"),
                 Answer(DialogResult.OK),
                 Answer(DialogResult.Cancel));
             Assert.Contains(Loc.T("Dialog_Msg_NameRequired"), texts);
             Assert.Empty(VaultNames(form));
 
-            WithDialogs(() => Click(form, "_newButton"), dialog => FillProjectDialog(dialog, "Notes", scratch + "/share", scratch + "/local"));
-            WithDialogs(() => Click(form, "_newButton"), dialog => FillProjectDialog(dialog, "Other", scratch + "/other", scratch + "/local2"));
-            texts = WithDialogs(() => Click(form, "_newButton"), dialog => FillProjectDialog(dialog, "Notes", "/x", "/y"));
+            Click(form, "_newButton", dialog => FillProjectDialog(dialog, "Notes", scratch + "/share", scratch + "/local"));
+            Click(form, "_newButton", dialog => FillProjectDialog(dialog, "Other", scratch + "/other", scratch + "/local2"));
+            texts = Click(form, "_newButton", dialog => FillProjectDialog(dialog, "Notes", "/x", "/y"));
             Assert.Contains(Loc.T("Main_Msg_AddFailed", "Notes"), texts);
             Assert.Equal(new[] { "Notes", "Other" }, VaultNames(form));
             form.Close();
@@ -55,13 +55,113 @@ public class MainFormTests
             Assert.Equal("Other", provider.GetRequiredService<ProjectService>().GetCurrentProject()!.Name);
             Assert.Equal(scratch + "/other", Field<Label>(form, "_networkLabel").Text);
 
-            WithDialogs(() => Click(form, "_editButton"), dialog => FillProjectDialog(dialog, "Renamed", scratch + "/other", scratch + "/local2"));
+            Click(form, "_editButton", dialog => FillProjectDialog(dialog, "Renamed", scratch + "/other", scratch + "/local2"));
             Assert.Equal(new[] { "Notes", "Renamed" }, VaultNames(form));
 
-            WithDialogs(() => Click(form, "_deleteButton"), Answer(DialogResult.No));
+            Click(form, "_deleteButton", Answer(DialogResult.No));
             Assert.Equal(2, VaultNames(form).Length);
-            WithDialogs(() => Click(form, "_deleteButton"), Answer(DialogResult.Yes));
+            Click(form, "_deleteButton", Answer(DialogResult.Yes));
             Assert.Equal(new[] { "Notes" }, VaultNames(form));
+            form.Close();
+        }
+    }
+
+    /// <summary>
+    /// A share with notes in a subfolder, an empty local folder, and a vault for them that opens
+    /// the editor script; the main window is shown for it.
+    /// </summary>
+    private static (ServiceProvider Provider, MainForm Form, string Share, string Local) OpenVault(string scratch, string? launchAppName = null, int editorSeconds = 0)
+    {
+        var share = Path.Combine(scratch, "share");
+        var local = Path.Combine(scratch, "local");
+        Directory.CreateDirectory(Path.Combine(share, "sub"));
+        Directory.CreateDirectory(local);
+        File.WriteAllText(Path.Combine(share, "a.md"), "old");
+        File.WriteAllText(Path.Combine(share, "sub", "b.md"), "b");
+        var tools = Directory.CreateDirectory(Path.Combine(scratch, "tools")).FullName;
+        var editor = WriteEditor(tools, "editor", editorSeconds);
+        var provider = BuildServices();
+        provider.GetRequiredService<ProjectService>().AddProject(new ProjectInfo
+        {
+            Name = "Notes",
+            NetworkVault = share,
+            LocalVault = local,
+            LaunchCommand = editor.Command,
+            LaunchAppName = launchAppName,
+            LaunchArguments = editor.Arguments
+        });
+        var form = provider.GetRequiredService<MainForm>();
+        form.Show();
+        return (provider, form, share, local);
+    }
+
+    [Fact]
+    public void Check_out_locks_copies_and_opens_and_check_in_brings_the_notes_back()
+    {
+        var scratch = Reset();
+        var (provider, form, share, local) = OpenVault(scratch);
+        using (provider)
+        {
+            Click(form, "_checkOutButton");
+            var lockInfo = provider.GetRequiredService<LockService>().GetLock()!;
+            Assert.Equal(Environment.UserName, lockInfo.User);
+            Assert.Equal("b", File.ReadAllText(Path.Combine(local, "sub", "b.md")));
+            Assert.True(WaitFor(() => File.Exists(Path.Combine(scratch, "tools", "args.txt"))));
+            Assert.Equal(local, File.ReadAllText(Path.Combine(scratch, "tools", "args.txt")).Trim());
+            Assert.True(Field<Button>(form, "_checkInButton").Enabled);
+
+            File.WriteAllText(Path.Combine(local, "a.md"), "changed");
+            Click(form, "_checkInButton");
+            Assert.Equal("changed", File.ReadAllText(Path.Combine(share, "a.md")));
+            Assert.Equal("1", File.ReadAllText(Path.Combine(share, "Version.txt")).Trim());
+            Assert.EndsWith($" {Environment.UserName} {Environment.MachineName} Version 1", File.ReadLines(Path.Combine(share, "History.log")).Last());
+            Assert.False(File.Exists(Path.Combine(share, "Lock.json")));
+            Assert.Contains(File.ReadLines(Path.Combine(share, "History.log")).Last(), Field<ListBox>(form, "_historyListBox").Items.Cast<string>());
+
+            // J10: each message of the window is in today's log file too.
+            var log = File.ReadAllText(provider.GetRequiredService<LoggingService>().GetTodayLogFile());
+            Assert.Contains(Loc.T("Main_Msg_CheckedIn", "Notes", 1), log);
+            form.Close();
+        }
+    }
+
+    [Fact]
+    public void Check_out_is_refused_while_someone_else_holds_a_live_lock()
+    {
+        var scratch = Reset();
+        var (provider, form, share, local) = OpenVault(scratch);
+        using (provider)
+        {
+            var now = DateTime.UtcNow.ToString("O");
+            File.WriteAllText(Path.Combine(share, "Lock.json"), $"{{\"User\":\"bob\",\"Computer\":\"PC7\",\"StartTime\":\"{now}\",\"LastHeartbeat\":\"{now}\",\"Version\":0}}");
+            var texts = Click(form, "_checkOutButton");
+            Assert.Contains(Loc.T("Main_Msg_LockedBy", "bob", "PC7"), texts);
+            Assert.Empty(Directory.GetFiles(local));
+            Assert.Equal("bob", provider.GetRequiredService<LockService>().GetLock()!.User);
+            form.Close();
+        }
+    }
+
+    [Fact]
+    public void The_vault_is_checked_in_by_itself_when_the_editor_ends()
+    {
+        var scratch = Reset();
+        WriteSettings("{\"RefreshIntervalSeconds\": 1}");
+        var (provider, form, share, local) = OpenVault(scratch, launchAppName: "editor", editorSeconds: 4);
+        using (provider)
+        {
+            Click(form, "_checkOutButton");
+            Assert.True(File.Exists(Path.Combine(share, "Lock.json")));
+            File.WriteAllText(Path.Combine(local, "new.md"), "new");
+            var launcher = provider.GetRequiredService<LauncherService>();
+            var pastFirstTicks = DateTime.Now.AddSeconds(2);
+            WaitFor(() => DateTime.Now > pastFirstTicks);
+            Assert.True(launcher.IsProcessRunning("editor"));
+            Assert.True(File.Exists(Path.Combine(share, "Lock.json")));
+            Assert.True(WaitFor(() => !File.Exists(Path.Combine(share, "Lock.json"))));
+            Assert.False(launcher.IsProcessRunning("editor"));
+            Assert.Equal("new", File.ReadAllText(Path.Combine(share, "new.md")));
+            Assert.Equal("1", File.ReadAllText(Path.Combine(share, "Version.txt")).Trim());
             form.Close();
         }
     }

@@ -60,7 +60,13 @@ internal static class TestApp
     public static T Field<T>(object owner, string name) =>
         (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(owner)!;
 
-    public static void Click(Form form, string buttonField) => Field<Button>(form, buttonField).PerformClick();
+    public static void Press(Form form, string buttonField) => Field<Button>(form, buttonField).PerformClick();
+
+    /// <summary>
+    /// Clicks the button and answers the dialogs it opens (see WithDialogs).
+    /// </summary>
+    public static List<string> Click(Form form, string buttonField, params Action<Form>[] answers) =>
+        WithDialogs(() => Press(form, buttonField), answers);
 
     /// <summary>
     /// Runs <paramref name="action"/> and answers, in turn, each modal dialog that comes to the
@@ -103,14 +109,15 @@ internal static class TestApp
     }
 
     /// <summary>
-    /// A shell script that writes its arguments to <c>args.txt</c> beside it, then waits
-    /// <paramref name="seconds"/>; it stands for the editor that a vault opens.
+    /// The editor that a vault opens: a copy of /bin/sh named <paramref name="name"/>, so that its
+    /// process goes by that name. Returns its path and the arguments with which it writes the
+    /// folder it was given to <c>args.txt</c> beside it, then runs for <paramref name="seconds"/>.
     /// </summary>
-    public static string WriteEditor(string folder, string name, int seconds = 0)
+    public static (string Command, string Arguments) WriteEditor(string folder, string name, int seconds = 0)
     {
         var path = Path.Combine(folder, name);
-        File.WriteAllText(path, $"#!/bin/sh\necho \"$@\" > \"{folder}/args.txt\"\nsleep {seconds}\n");
+        File.Copy("/bin/sh", path);
         System.Diagnostics.Process.Start("chmod", $"+x \"{path}\"")!.WaitForExit();
-        return path;
+        return (path, $"-c \"echo $0 > '{folder}/args.txt'; sleep {seconds}; true\" {{PATH}}");
     }
 }
