@@ -165,4 +165,103 @@ public class MainFormTests
             form.Close();
         }
     }
+
+    [Fact]
+    public void Status_shows_version_lock_holder_with_stale_mark_and_the_last_ten_history_lines()
+    {
+        var scratch = Reset();
+        var (provider, form, share, _) = OpenVault(scratch);
+        using (provider)
+        {
+            File.WriteAllText(Path.Combine(share, "Version.txt"), "7");
+            File.WriteAllLines(Path.Combine(share, "History.log"), Enumerable.Range(1, 12).Select(i => $"line {i}"));
+            var old = DateTime.UtcNow.AddMinutes(-481).ToString("O");
+            File.WriteAllText(Path.Combine(share, "Lock.json"), $"{{\"User\":\"bob\",\"Computer\":\"PC7\",\"StartTime\":\"{old}\",\"LastHeartbeat\":\"{old}\"}}");
+            Invoke(form, "RefreshStatus");
+
+            Assert.Equal("7", Field<Label>(form, "_versionLabel").Text);
+            var lockText = Field<Label>(form, "_lockLabel").Text;
+            Assert.StartsWith(Loc.T("Main_Lock_Held", "bob", "PC7", "", "").Substring(0, 10), lockText);
+            Assert.EndsWith(Loc.T("Main_Lock_Stale"), lockText);
+            Assert.Equal(Enumerable.Range(3, 10).Select(i => $"line {i}"), Field<ListBox>(form, "_historyListBox").Items.Cast<string>());
+            Assert.False(Field<Button>(form, "_checkInButton").Enabled);
+            form.Close();
+        }
+    }
+
+    [Fact]
+    public void Upload_copies_the_local_folder_to_a_new_share_folder_after_confirmation()
+    {
+        var scratch = Reset();
+        var (provider, form, share, local) = OpenVault(scratch);
+        using (provider)
+        {
+            var project = provider.GetRequiredService<ProjectService>().GetCurrentProject()!;
+            project.NetworkVault = Path.Combine(scratch, "new", "share");
+            Directory.CreateDirectory(Path.Combine(local, "sub"));
+            File.WriteAllText(Path.Combine(local, "sub", "n.md"), "n");
+
+            Click(form, "_uploadButton", Answer(DialogResult.No));
+            Assert.False(Directory.Exists(project.NetworkVault));
+            Click(form, "_uploadButton", Answer(DialogResult.Yes));
+            Assert.Equal("n", File.ReadAllText(Path.Combine(project.NetworkVault, "sub", "n.md")));
+            form.Close();
+        }
+    }
+
+    [Fact]
+    public void Started_for_the_tray_the_window_stays_hidden_until_opened_from_the_tray()
+    {
+        Reset();
+        using var provider = BuildServices();
+        var form = provider.GetRequiredService<MainForm>();
+        form.StartInTray = true;
+        form.Show();
+        Application.DoEvents();
+        Assert.False(form.Visible);
+        Assert.True(Field<NotifyIcon>(form, "_notifyIcon").Visible);
+
+        Invoke(form, "ShowFromTray");
+        Assert.True(form.Visible);
+        form.Close();
+    }
+
+    [Fact]
+    public void The_window_reopens_where_it_was_closed()
+    {
+        Reset();
+        WriteSettings("{\"WindowLeft\": 40, \"WindowTop\": 30, \"WindowWidth\": 800, \"WindowHeight\": 600}");
+        using (var provider = BuildServices())
+        {
+            var form = provider.GetRequiredService<MainForm>();
+            form.Show();
+            Assert.Equal(new System.Drawing.Size(800, 600), form.Size);
+            form.Bounds = new System.Drawing.Rectangle(60, 50, 760, 560);
+            form.Close();
+        }
+        using (var provider = BuildServices())
+        {
+            var form = provider.GetRequiredService<MainForm>();
+            form.Show();
+            Assert.Equal(new System.Drawing.Rectangle(60, 50, 760, 560), form.Bounds);
+            form.Close();
+        }
+    }
+
+    [Fact]
+    public void At_start_old_logs_are_removed_and_todays_entries_are_shown()
+    {
+        Reset();
+        Directory.CreateDirectory(LogsDirectory);
+        var oldLog = Path.Combine(LogsDirectory, "Log_2020-01-01.txt");
+        File.WriteAllText(oldLog, "old");
+        File.SetLastWriteTime(oldLog, DateTime.Now.AddDays(-31));
+        File.WriteAllText(Path.Combine(LogsDirectory, $"Log_{DateTime.Now:yyyy-MM-dd}.txt"), "earlier today\n");
+
+        using var provider = BuildServices();
+        var form = provider.GetRequiredService<MainForm>();
+        Assert.False(File.Exists(oldLog));
+        Assert.Equal("earlier today", Field<ListBox>(form, "_logListBox").Items[0]);
+        form.Close();
+    }
 }

@@ -57,6 +57,9 @@ internal static class TestApp
     public static object? Invoke(string privateStaticMethod, params object[] args) =>
         ProgramType.GetMethod(privateStaticMethod, BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, args);
 
+    public static void Invoke(object owner, string privateMethod) =>
+        owner.GetType().GetMethod(privateMethod, BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(owner, null);
+
     public static T Field<T>(object owner, string name) =>
         (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(owner)!;
 
