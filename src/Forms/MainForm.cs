@@ -483,8 +483,10 @@ namespace WorkspaceManager.Forms
                     _lockLabel.Text += " " + Loc.T("Main_Lock_Stale");
             }
 
+            _historyListBox.BeginUpdate();
             foreach (var line in _historyService.GetRecentHistory(10))
                 _historyListBox.Items.Add(line);
+            _historyListBox.EndUpdate();
 
             bool ownsLock = HoldsLock(lockInfo);
             _checkInButton.Enabled = ownsLock;

@@ -1,4 +1,3 @@
-using System.Text;
 using System.Text.Json;
 
 namespace WorkspaceManager.Helpers;
@@ -23,7 +22,7 @@ public class FileHelper
 
     public void AppendTextLine(string path, string line)
     {
-        File.AppendAllText(path, line + Environment.NewLine, Encoding.UTF8);
+        File.AppendAllText(path, line + Environment.NewLine);
     }
 
     /// <summary>
@@ -31,17 +30,17 @@ public class FileHelper
     /// </summary>
     public List<string> ReadTextFile(string path)
     {
-        return File.Exists(path) ? File.ReadAllLines(path, Encoding.UTF8).ToList() : new List<string>();
+        return File.Exists(path) ? File.ReadAllLines(path).ToList() : new List<string>();
     }
 
     public T? ReadJsonFile<T>(string path)
     {
-        return JsonSerializer.Deserialize<T>(File.ReadAllText(path, Encoding.UTF8), JsonOptions);
+        return JsonSerializer.Deserialize<T>(File.ReadAllText(path), JsonOptions);
     }
 
     public void WriteJsonFile<T>(string path, T data)
     {
-        File.WriteAllText(path, JsonSerializer.Serialize(data, JsonOptions), Encoding.UTF8);
+        File.WriteAllText(path, JsonSerializer.Serialize(data, JsonOptions));
     }
 
     public void DeleteFile(string path)
@@ -55,11 +54,11 @@ public class FileHelper
     /// </summary>
     public string ReadSingleLine(string path)
     {
-        return File.ReadLines(path, Encoding.UTF8).FirstOrDefault()?.Trim() ?? string.Empty;
+        return File.ReadLines(path).FirstOrDefault()?.Trim() ?? string.Empty;
     }
 
     public void WriteSingleLine(string path, string value)
     {
-        File.WriteAllText(path, value + Environment.NewLine, Encoding.UTF8);
+        File.WriteAllText(path, value + Environment.NewLine);
     }
 }
