@@ -110,6 +110,12 @@ public class MainFormTests
             Assert.Equal(local, File.ReadAllText(Path.Combine(scratch, "tools", "args.txt")).Trim());
             Assert.True(Field<Button>(form, "_checkInButton").Enabled);
 
+            // A failed copy back keeps the lock.
+            Directory.Move(local, local + ".away");
+            Assert.Contains(Loc.T("Main_Msg_CheckInFailed", share), Click(form, "_checkInButton"));
+            Assert.True(File.Exists(Path.Combine(share, "Lock.json")));
+            Directory.Move(local + ".away", local);
+
             File.WriteAllText(Path.Combine(local, "a.md"), "changed");
             Click(form, "_checkInButton");
             Assert.Equal("changed", File.ReadAllText(Path.Combine(share, "a.md")));
@@ -181,7 +187,8 @@ public class MainFormTests
 
             Assert.Equal("7", Field<Label>(form, "_versionLabel").Text);
             var lockText = Field<Label>(form, "_lockLabel").Text;
-            Assert.StartsWith(Loc.T("Main_Lock_Held", "bob", "PC7", "", "").Substring(0, 10), lockText);
+            Assert.StartsWith(Loc.T("Main_Lock_Held", "bob", "PC7", "", "").Split(' ')[0], lockText);
+            Assert.Contains("PC7", lockText);
             Assert.EndsWith(Loc.T("Main_Lock_Stale"), lockText);
             Assert.Equal(Enumerable.Range(3, 10).Select(i => $"line {i}"), Field<ListBox>(form, "_historyListBox").Items.Cast<string>());
             Assert.False(Field<Button>(form, "_checkInButton").Enabled);
