@@ -16,8 +16,7 @@ public class FileHelper
 
     public void EnsureDirectoryExists(string path)
     {
-        if (!Directory.Exists(path))
-            Directory.CreateDirectory(path);
+        Directory.CreateDirectory(path);
     }
 
     public void AppendTextLine(string path, string line)

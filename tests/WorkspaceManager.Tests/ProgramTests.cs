@@ -12,32 +12,39 @@ namespace WorkspaceManager.Tests;
 
 public class ProgramTests
 {
-    private static bool CheckLicence(params Action<Form>[] answers)
+    /// <summary>
+    /// Runs the licence check; returns whether the start may go on and the texts of the dialogs
+    /// it showed.
+    /// </summary>
+    private static (bool Allowed, List<string> Dialogs) CheckLicence(params Action<Form>[] answers)
     {
         bool allowed = true;
-        WithDialogs(() => allowed = (bool)Invoke("PruefeLizenz")!, answers);
-        return allowed;
+        var dialogs = WithDialogs(() => allowed = (bool)Invoke("PruefeLizenz")!, answers);
+        return (allowed, dialogs);
     }
 
     [Fact]
     public void Without_a_licence_the_start_ends_at_registration_or_at_the_refused_check()
     {
         Reset();
-        string? failure = null;
         Action<Form> register(string email) => dialog =>
         {
             dialog.Controls.OfType<TextBox>().Single().Text = email;
             ((Button)dialog.AcceptButton!).PerformClick();
         };
-        Action<Form> note = message => { failure = message.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(message) as string; message.DialogResult = DialogResult.OK; };
+        var registration = Loc.T("Program_Title_LicenseRegistration");
 
-        Assert.False(CheckLicence(Answer(DialogResult.Cancel)));
-        Assert.False(CheckLicence(register("  "), note));
-        Assert.Null(failure);
+        var (allowed, dialogs) = CheckLicence(Answer(DialogResult.Cancel));
+        Assert.False(allowed);
+        Assert.Equal(new[] { registration }, dialogs);
+        (allowed, dialogs) = CheckLicence(register("  "));
+        Assert.False(allowed);
+        Assert.Equal(new[] { registration }, dialogs);
 
-        Assert.False(CheckLicence(register("anna@example.org"), note));
         var refusal = OnlineLicenseManager.RegistriereNeueLizenzAsync("anna@example.org").Result.Meldung!;
-        Assert.Equal(Loc.T("Program_Msg_RegistrationFailed", refusal), failure);
+        (allowed, dialogs) = CheckLicence(register("anna@example.org"), Answer(DialogResult.OK));
+        Assert.False(allowed);
+        Assert.Equal(new[] { registration, Loc.T("Program_Msg_RegistrationFailed", refusal) }, dialogs);
 
         // With registration data stored, the check itself runs and its refusal ends the start.
         var exeName = Path.GetFileNameWithoutExtension(System.Diagnostics.Process.GetCurrentProcess().MainModule!.FileName);
@@ -45,8 +52,9 @@ public class ProgramTests
             key.SetValue("LizenzDaten", "stored");
         try
         {
-            Assert.False(CheckLicence(note));
-            Assert.StartsWith(OnlineLicenseManager.PruefeLizenzAsync().Result.Grund!, failure);
+            (allowed, dialogs) = CheckLicence(Answer(DialogResult.OK));
+            Assert.False(allowed);
+            Assert.StartsWith(OnlineLicenseManager.PruefeLizenzAsync().Result.Grund!, Assert.Single(dialogs));
         }
         finally
         {
