@@ -349,7 +349,7 @@ namespace WorkspaceManager.Forms
             if (!_lockService.AcquireLock(Environment.UserName, Environment.MachineName, version))
             {
                 var holder = _lockService.GetLock();
-                ShowError(Loc.T("Main_Msg_LockedBy", holder?.User ?? "?", holder?.Computer ?? "?"));
+                ShowError(holder == null ? Loc.T("Main_Msg_CheckOutFailed", project.NetworkVault) : Loc.T("Main_Msg_LockedBy", holder.User, holder.Computer));
                 RefreshStatus();
                 return;
             }

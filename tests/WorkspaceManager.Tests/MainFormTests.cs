@@ -144,6 +144,11 @@ public class MainFormTests
             Assert.Contains(Loc.T("Main_Msg_LockedBy", "bob", "PC7"), texts);
             Assert.Empty(Directory.GetFiles(local));
             Assert.Equal("bob", provider.GetRequiredService<LockService>().GetLock()!.User);
+
+            // A missing share folder holds no lock: the check out fails instead of naming a holder.
+            Directory.Move(share, share + ".gone");
+            Assert.Contains(Loc.T("Main_Msg_CheckOutFailed", share), Click(form, "_checkOutButton"));
+            Assert.Empty(Directory.GetFileSystemEntries(local));
             form.Close();
         }
     }
