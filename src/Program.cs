@@ -97,22 +97,23 @@ namespace WorkspaceManager
                 string.Equals(a, "--minimized", StringComparison.OrdinalIgnoreCase));
 
             var services = new ServiceCollection();
-            ConfigureServices(services);
-
-            // Disposing the provider after the message loop also disposes the singleton forms and
-            // services it created.
-            using var serviceProvider = services.BuildServiceProvider();
 
             try
             {
+                ConfigureServices(services);
+
+                // Disposing the provider after the message loop also disposes the singleton forms
+                // and services it created.
+                using var serviceProvider = services.BuildServiceProvider();
+
                 var mainForm = serviceProvider.GetRequiredService<MainForm>();
                 mainForm.StartInTray = startInTray;
                 Application.Run(mainForm);
             }
             catch (Exception ex)
             {
-                // Errors thrown while resolving or running the main form are shown and end the
-                // process without rethrowing.
+                // Errors thrown while configuring the services or resolving or running the main
+                // form are shown and end the process without rethrowing.
                 MessageBox.Show(Loc.T("Program_Msg_CriticalStartError", ex.Message),
                     Loc.T("Common_Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
@@ -359,9 +360,7 @@ namespace WorkspaceManager
 
             if (settings == null)
             {
-                // This exception reaches the catch in Main only if it is raised during
-                // construction. In this code it propagates from ConfigureServices, outside that
-                // try.
+                // This exception reaches the catch in Main, which shows it as a start error.
                 throw new InvalidOperationException("Failed to load settings from " + configPath + ". Please configure the settings file.");
             }
 

@@ -213,7 +213,7 @@ namespace WorkspaceManager.Forms
 
         private void BrowseNetworkButton_Click(object? sender, EventArgs e)
         {
-            var dialog = new FolderBrowserDialog
+            using var dialog = new FolderBrowserDialog
             {
                 Description = Loc.T("Dialog_Browse_Network")
             };
@@ -226,7 +226,7 @@ namespace WorkspaceManager.Forms
 
         private void BrowseLocalButton_Click(object? sender, EventArgs e)
         {
-            var dialog = new FolderBrowserDialog
+            using var dialog = new FolderBrowserDialog
             {
                 Description = Loc.T("Dialog_Browse_Local")
             };

@@ -109,8 +109,8 @@ namespace WorkspaceManager.Services
         }
 
         /// <summary>
-        /// A missing lock counts as not stale. An unparseable heartbeat counts as stale, so a
-        /// corrupt file never blocks anyone for good. Example: heartbeat at 08:00 UTC with a
+        /// A missing lock counts as not stale. An unreadable file or an unparseable heartbeat counts
+        /// as stale, so a corrupt file never blocks anyone for good. Example: heartbeat at 08:00 UTC with a
         /// timeout of 480 means stale after 16:00 UTC.
         /// </summary>
         public bool IsLockStale(int timeoutMinutes = 480)
@@ -119,7 +119,7 @@ namespace WorkspaceManager.Services
             {
                 var lockInfo = GetLock();
                 if (lockInfo == null)
-                    return false;
+                    return LockExists();
 
                 // AssumeUniversal plus AdjustToUniversal reads a value with no offset as UTC and
                 // keeps the result in UTC. That matches the DateTime.UtcNow subtraction below.

@@ -33,6 +33,9 @@ public class ServiceTests
 
         File.WriteAllText(Path.Combine(share, "Lock.json"), "{\"User\":\"bob\",\"LastHeartbeat\":\"yesterday\"}");
         Assert.True(locks.AcquireLock("anna", "PC1", 4));
+
+        File.WriteAllText(Path.Combine(share, "Lock.json"), "{\"User\":\"bob\",\"Comp");
+        Assert.True(locks.AcquireLock("anna", "PC1", 4));
         Assert.True(locks.UnlockQuietly("anna", "PC1"));
         Assert.False(locks.LockExists());
     }
