@@ -109,9 +109,9 @@ namespace WorkspaceManager.Services
         }
 
         /// <summary>
-        /// A missing lock counts as not stale. An unreadable file or an unparseable heartbeat counts
-        /// as stale, so a corrupt file never blocks anyone for good. Example: heartbeat at 08:00 UTC with a
-        /// timeout of 480 means stale after 16:00 UTC.
+        /// A missing lock counts as not stale. An unreadable file or an unparseable heartbeat
+        /// counts as stale, so a corrupt file never blocks anyone for good. Example: heartbeat at
+        /// 08:00 UTC with a timeout of 480 means stale after 16:00 UTC.
         /// </summary>
         public bool IsLockStale(int timeoutMinutes = 480)
         {
